@@ -1,0 +1,33 @@
+using System.Linq;
+using RimWorld;
+using Verse;
+using Xunit;
+
+namespace MapLotsFramework.Tests
+{
+    public class ScenarioTests
+    {
+        [Fact]
+        public void AutoTownPartBuildsCenterAndOneLotPerQuarterOnce()
+        {
+            Map map = Game.NewMap();
+            ScenPart part = ScenarioMaker.MakeScenPart(DefDatabase<ScenPartDef>.GetNamed("TownMap_Auto"));
+            part.GenerateIntoMap(map);
+
+            var handler = map.GetComponent<Mapcomp_MapLotHandler>();
+            Assert.Equal(5, handler.PlacedMapLots.Count);
+            Assert.Equal(map.Center, handler.Center.LotCorner);
+            IntVec3 mid = handler.Center.Center;
+            Assert.Equal(4, handler.PlacedMapLots.Skip(1).Select(l => (l.LotCorner.x < mid.x, l.LotCorner.z < mid.z)).Distinct().Count());
+            Assert.Contains(map.AllCells, c => map.terrainGrid.TerrainAt(c).defName == "Gravel" && !handler.PlacedMapLots.Any(l => l.AllCells().Contains(c)));
+            Assert.All(handler.PlacedMapLots.Skip(1), l => Assert.NotEmpty(l.AllCells().SelectMany(map.thingGrid.ThingsListAt)));
+            Assert.Equal(ProgramState.Entry, Current.ProgramState);
+            Assert.InRange(MapGenerator.PlayerStartSpot.x - map.Center.x, -3, 3);
+
+            int things = map.listerThings.AllThings.Count;
+            part.GenerateIntoMap(map);
+            Assert.Equal(5, handler.PlacedMapLots.Count);
+            Assert.Equal(things, map.listerThings.AllThings.Count);
+        }
+    }
+}
