@@ -19,6 +19,8 @@ namespace MapLotsFramework.Tests
 
         static string Here([CallerFilePath] string path = "") => path;
 
+        public static T Def<T>(string defName) where T : Def => DefDatabase<T>.GetNamed(defName);
+
         public static Map NewMap() => new Map(new IntVec3(130, 1, 130));
     }
 }

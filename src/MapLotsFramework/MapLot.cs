@@ -39,10 +39,20 @@ namespace MapLotsFramework
         public CellSets CellDatabase = new CellSets();
 
         /// <summary>
-        /// Saves nothing, so a loaded lot keeps only the values its default constructor sets.
+        /// Saves what the copy constructor copies but the map and the shapes.
         /// </summary>
         void IExposable.ExposeData()
         {
+            Scribe_Values.Look(ref LotName, "LotName");
+            Scribe_Collections.Look(ref LotTags, "LotTags", LookMode.Value);
+            Scribe_Values.Look(ref LotSize, "LotSize");
+            Scribe_Values.Look(ref LotCorner, "LotCorner");
+            Scribe_Values.Look(ref BiomeDefName, "BiomeDefName");
+            Scribe_Values.Look(ref useBiome, "useBiome");
+            Scribe_Values.Look(ref WorldObjectDefName, "WorldObjectDefName");
+            Scribe_Values.Look(ref useWorldObject, "useWorldObject");
+            Scribe_Values.Look(ref useBlueprintDef, "useBlueprintDef");
+            Scribe_Values.Look(ref BlueprintDefName, "BlueprintDefName");
         }
 
         public MapLot()
@@ -73,7 +83,10 @@ namespace MapLotsFramework
         }
         public MapLot(string BlueprintDefName)
         {
-
+            this.useBlueprintDef = true;
+            this.BlueprintDefName = BlueprintDefName;
+            IntVec2 size = DefDatabase<BlueprintDef>.GetNamed(BlueprintDefName).getBlueprint.Size;
+            this.LotSize = new IntVec3(size.x, 0, size.z);
         }
 
         public IntVec3 Center
@@ -105,9 +118,8 @@ namespace MapLotsFramework
                 // blueprint flips its order again.
                 myBP.BuildableThings.Reverse();
                 List<IntVec3> rPositions = myBP.BuildableThings.Select(s => s.Position).ToList();
-                // The offset is the thing at both the smallest x and the smallest z; if no single
-                // thing holds both, Find gives default (0,0,0).
-                IntVec3 offset = rPositions.Find(d => d.x == rPositions.Min(t => t.x) && d.z == rPositions.Min(y => y.z));
+                // The offset is the smallest x and the smallest z, whether or not a thing stands there.
+                IntVec3 offset = new IntVec3(rPositions.Min(t => t.x), 0, rPositions.Min(y => y.z));
 
                 foreach (fluffyDataHandler x in myBP.BuildableThings)
                 {

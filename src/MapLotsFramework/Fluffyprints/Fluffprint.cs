@@ -38,6 +38,14 @@ namespace MapLotsFramework.Fluffyprints
         public ThingDef ThingDef = null;
         public ThingDef Stuff = null;
         public bool triggered = false;
+        public fluffyDataHandler()
+        {
+
+        }
+        public fluffyDataHandler(Fluffprint blueprint)
+        {
+
+        }
         public void ExposeData()
         {
             Scribe_Defs.Look(ref ThingDef, "ThingDef");
