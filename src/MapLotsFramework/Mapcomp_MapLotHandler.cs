@@ -61,11 +61,10 @@ namespace MapLotsFramework
         public MapLot getMapLotNamed(string name)
         {
             MapLot value = null;
-            // LotName is compared with Equals, so a lot with a null name throws here before the
-            // search ends.
+            // A lot with a null name is no match.
             if (AllMapLots.ToList().Select((MapLot s) => s.LotName).Contains(name))
             {
-                return AllMapLots.ToList().Find((MapLot s) => s.LotName.Equals(name));
+                return AllMapLots.ToList().Find((MapLot s) => s.LotName == name);
             }
             else
             {
@@ -270,9 +269,8 @@ namespace MapLotsFramework
         }
         public int getNumberofCatPlaced(string LotCategory)
         {
-            // Counts lots by raw tag, while quotas name categories, so a category only counts when
-            // its name is also used as a tag.
-            return PlacedMapLots.FindAll((MapLot s) => s.LotTags.Contains(LotCategory)).Count();
+            // Counts the placed lots whose categories hold this one.
+            return PlacedMapLots.FindAll((MapLot s) => getCatsOfLot(s).Contains(LotCategory)).Count();
         }
         public int getPercentofCatPlaced(string LotCategory)
         {
@@ -286,8 +284,8 @@ namespace MapLotsFramework
         }
         public int getPercentofCatTotal(string LotCategory)
         {
-            // Integer division, so any count below NumberOfLots gives 0.
-            return this.getNumberofCatPlaced(LotCategory) / townDef.getNumberOfLots;
+            // Integer percent of NumberOfLots, rounded down.
+            return 100 * this.getNumberofCatPlaced(LotCategory) / townDef.getNumberOfLots;
         }
         public HashSet<string> getCatsOfLot(MapLot mapLot)
         {
