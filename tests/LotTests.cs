@@ -32,5 +32,32 @@ namespace MapLotsFramework.Tests
 
             Assert.Equal(new[] { "(39, 0, 40)", "(39, 0, 41)", "(40, 0, 39)", "(41, 0, 39)" }, map.listerThings.AllThings.Select(t => t.Position.ToString()).OrderBy(s => s));
         }
+
+        [Fact]
+        public void WalledRoomHasWallsOnItsOutlineOnlyAndFloorOnEveryCell()
+        {
+            Map map = Game.NewMap();
+            var lot = new MapLot(map, "Hut", new IntVec3(30, 0, 30), new IntVec3(5, 0, 4));
+            lot.AddWalledRoom(new IntVec3(0, 0, 0), lot.LotSize, "Wall", "WoodPlankFloor", "WoodLog");
+            map.GetComponent<Mapcomp_MapLotHandler>().placeLot(lot);
+
+            Assert.All(lot.AllCells(), c => Assert.Equal("WoodPlankFloor", map.terrainGrid.TerrainAt(c).defName));
+            Assert.True(lot.AllCells().Where(c => c.x == 30 || c.x == 34 || c.z == 30 || c.z == 33).ToHashSet().SetEquals(map.listerThings.AllThings.Select(t => t.Position)));
+            Assert.Equal(14, map.listerThings.AllThings.Count(t => t.Stuff.defName == "WoodLog"));
+        }
+
+        [Fact]
+        public void RebuildCellsKeepsThirtyToSeventyPercentOfHitPoints()
+        {
+            Map map = Game.NewMap();
+            var lot = new MapLot(map, "Ruin", new IntVec3(0, 0, 0), new IntVec3(10, 0, 10));
+            var spark = new ThingDef { defName = "Spark", useHitPoints = false };
+            var walls = lot.AllCells().Select(c => GenSpawn.Spawn(Game.Def<ThingDef>("Wall"), null, c, map, default)).ToList();
+            var sparks = lot.AllCells().Select(c => GenSpawn.Spawn(spark, null, c, map, default)).ToList();
+            lot.RebuildCells();
+
+            Assert.All(walls, w => Assert.InRange(w.HitPoints, 90, 210));
+            Assert.All(sparks, s => Assert.Equal(100, s.HitPoints));
+        }
     }
 }

@@ -29,5 +29,16 @@ namespace MapLotsFramework.Tests
             Assert.Equal(5, handler.PlacedMapLots.Count);
             Assert.Equal(things, map.listerThings.AllThings.Count);
         }
+
+        [Fact]
+        public void ListedTownPartPlacesItsLotsAtTheirCornersInOrderAndBuildsThem()
+        {
+            Map map = Game.NewMap();
+            ScenarioMaker.MakeScenPart(Game.Def<ScenPartDef>("TownMap_Listed")).GenerateIntoMap(map);
+
+            var lots = map.GetComponent<Mapcomp_MapLotHandler>().PlacedMapLots;
+            Assert.Equal(new[] { "TownSquare (50, 0, 60)", "House (62, 0, 60)", "ShedLot (73, 0, 60)" }, lots.Select(l => l.LotName + " " + l.LotCorner));
+            Assert.All(lots, l => Assert.Contains(l.AllCells(), c => map.terrainGrid.TerrainAt(c).defName != "Soil" || map.thingGrid.ThingsListAt(c).Any()));
+        }
     }
 }
