@@ -11,7 +11,7 @@ namespace MapLotsFramework.Tests
         public void AutoTownPartBuildsCenterAndOneLotPerQuarterOnce()
         {
             Map map = Game.NewMap();
-            ScenPart part = ScenarioMaker.MakeScenPart(DefDatabase<ScenPartDef>.GetNamed("TownMap_Auto"));
+            ScenPart part = ScenarioMaker.MakeScenPart(Game.Def<ScenPartDef>("TownMap_Auto"));
             part.GenerateIntoMap(map);
 
             var handler = map.GetComponent<Mapcomp_MapLotHandler>();
