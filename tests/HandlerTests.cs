@@ -26,7 +26,11 @@ namespace MapLotsFramework.Tests
         public void MostNeededCatTieGoesToTheLaterAndAllOverQuotaGivesDefault()
         {
             Assert.Equal("TownCenter", Handler(1, ("Workshop", 50), ("TownCenter", 50)).getMostNeededCat());
-            Assert.Equal("Default", Handler(1, ("Housing", 50)).getMostNeededCat());
+            var handler = Handler(1, ("Housing", 50));
+            Assert.Equal("Default", handler.getMostNeededCat());
+            MapLot house = Game.Def<MapLotDef>("House").getMapLot;
+            handler.AllMapLots.Add(house);
+            Assert.Same(house, handler.ChooseLot());
         }
 
         [Fact]
@@ -108,13 +112,17 @@ namespace MapLotsFramework.Tests
         }
 
         [Fact]
-        public void BuildTownBuildsATownDefOncePerMap()
+        public void BuildTownBuildsATownDefOncePerMapAndAnotherTownOnItsOwn()
         {
             Map map = Game.NewMap();
             var handler = map.GetComponent<Mapcomp_MapLotHandler>();
             handler.BuildTown(map, "ListedTown");
             handler.BuildTown(map, "ListedTown");
             Assert.Equal(3, handler.PlacedMapLots.Count);
+            handler.BuildTown(map, "AutoTown");
+            Assert.Equal(5, handler.PlacedMapLots.Count);
+            handler.BuildTownC<TownDef>(map, "AutoTown");
+            Assert.Equal(3, handler.AllMapLots.Count);
         }
 
         [Fact]

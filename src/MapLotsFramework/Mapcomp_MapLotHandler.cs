@@ -33,6 +33,9 @@ namespace MapLotsFramework
         }
         public void loadLotDefs()
         {
+            // Each town starts from its own templates and placed lots.
+            AllMapLots.Clear();
+            PlacedMapLots.Clear();
             if (townDef.getUseAutoGen)
             {
                 foreach (LotTagData data in townDef.getMapLotTagCategories)
@@ -78,8 +81,7 @@ namespace MapLotsFramework
         /// </summary>
         public MapLot checkOutMapLot(MapLot TargetLot)
         {
-            // The copy shares the Tags, Shapes and CellDatabase-free fields by reference; only
-            // CellDatabase is new per copy.
+            // The copy shares the Tags by reference; Shapes and CellDatabase are new per copy.
             MapLot copyLot = new MapLot(TargetLot);
             PlacedMapLots.Add(copyLot);
             return copyLot;
@@ -264,8 +266,9 @@ namespace MapLotsFramework
         {
             var MostNeededCat = getMostNeededCat();
             // Picks at random among the templates in the most needed category; an empty match,
-            // such as the "Default" fallback, gives nothing to choose.
-            return AllMapLots.FindAll((MapLot x) => getCatsOfLot(x).Contains(MostNeededCat)).RandomElement();
+            // such as the "Default" fallback, picks among all templates.
+            List<MapLot> choices = AllMapLots.FindAll((MapLot x) => getCatsOfLot(x).Contains(MostNeededCat));
+            return (choices.Any() ? choices : AllMapLots).RandomElement();
         }
         public int getNumberofCatPlaced(string LotCategory)
         {
@@ -363,8 +366,8 @@ namespace MapLotsFramework
         public override void ExposeData()
         {
             base.ExposeData();
-            // Only the placed lots are saved; town def, cell sets and path cells start empty after
-            // loading.
+            // Only the placed lots of the last town built are saved; town def, cell sets and path
+            // cells start empty after loading.
             Scribe_Collections.Look(ref this.PlacedMapLots, "PlacedMapLots", LookMode.Deep, Array.Empty<object>());
         }
     }
