@@ -53,6 +53,7 @@ namespace MapLotsFramework
             Scribe_Values.Look(ref useWorldObject, "useWorldObject");
             Scribe_Values.Look(ref useBlueprintDef, "useBlueprintDef");
             Scribe_Values.Look(ref BlueprintDefName, "BlueprintDefName");
+            Scribe_Values.Look(ref IsSpecial, "IsSpecial");
         }
 
         public MapLot()
@@ -66,13 +67,14 @@ namespace MapLotsFramework
             this.LotName = Clone.LotName;
             this.LotSize = Clone.LotSize;
             this.LotTags = Clone.LotTags;
-            this.Shapes = Clone.Shapes;
+            this.Shapes = new List<IntVecShape>(Clone.Shapes);
             this.BiomeDefName = Clone.BiomeDefName;
             this.useBiome = Clone.useBiome;
             this.WorldObjectDefName = Clone.WorldObjectDefName;
             this.useWorldObject = Clone.useWorldObject;
             this.useBlueprintDef = Clone.useBlueprintDef;
             this.BlueprintDefName = Clone.BlueprintDefName;
+            this.IsSpecial = Clone.IsSpecial;
         }
         public MapLot(Map map, string LotName, IntVec3 LotCorner, IntVec3 LotSize)
         {
@@ -114,14 +116,13 @@ namespace MapLotsFramework
                 var myBlueprintDef = DefDatabase<BlueprintDef>.GetNamed(BlueprintDefName);
                 var myBP = myBlueprintDef.getBlueprint;
 
-                // Reverses the blueprint's shared list in place, so every compile of the same
-                // blueprint flips its order again.
-                myBP.BuildableThings.Reverse();
-                List<IntVec3> rPositions = myBP.BuildableThings.Select(s => s.Position).ToList();
+                // Builds the blueprint's things in reverse order, leaving its shared list as is.
+                List<fluffyDataHandler> things = Enumerable.Reverse(myBP.BuildableThings).ToList();
+                List<IntVec3> rPositions = things.Select(s => s.Position).ToList();
                 // The offset is the smallest x and the smallest z, whether or not a thing stands there.
                 IntVec3 offset = new IntVec3(rPositions.Min(t => t.x), 0, rPositions.Min(y => y.z));
 
-                foreach (fluffyDataHandler x in myBP.BuildableThings)
+                foreach (fluffyDataHandler x in things)
                 {
                     string DefName = (x.ThingDef != null) ? x.ThingDefName : x.TerrainDefName;
 
