@@ -155,8 +155,6 @@ namespace MapLotsFramework
         }
         public virtual void RebuildCells(float RavagePercent = 0.5f, float Varience = 0.4f)
         {
-            List<Thing> LapsedThings = new List<Thing>();
-
             foreach (IntVec3 x in AllCells())
             {
                 // Each cell gets its own factor: 0.5 plus up to ±0.2 by default, so hit points
@@ -168,7 +166,6 @@ namespace MapLotsFramework
         {
             foreach (Thing things in Targets.FindAll((Thing t) => t.def.useHitPoints))
             {
-                Rot4 LastRot = things.Rotation;
                 // Factors above 1 raise hit points; a factor of 0 or below drops them to zero or
                 // under.
                 things.HitPoints = (int)(things.HitPoints * RavagePercent);

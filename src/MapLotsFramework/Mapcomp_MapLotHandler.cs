@@ -63,16 +63,15 @@ namespace MapLotsFramework
         }
         public MapLot getMapLotNamed(string name)
         {
-            MapLot value = null;
             // A lot with a null name is no match.
-            if (AllMapLots.ToList().Select((MapLot s) => s.LotName).Contains(name))
+            if (AllMapLots.Select((MapLot s) => s.LotName).Contains(name))
             {
-                return AllMapLots.ToList().Find((MapLot s) => s.LotName == name);
+                return AllMapLots.Find((MapLot s) => s.LotName == name);
             }
             else
             {
                 Log.Error("Error: No MapLot found named " + name.ToString());
-                return value;
+                return null;
             }
         }
         /// <summary>
@@ -315,10 +314,6 @@ namespace MapLotsFramework
         }
         public string getMostNeededCat()
         {
-            // Neither sequence is used below.
-            IEnumerable<int> eE_PercentIsBigger = townDef.getMapLotTagCategories.Select((LotTagData s) => s.percent);
-            IEnumerable<string> eE_LotCatDefName = townDef.getMapLotTagCategories.Select((LotTagData s) => s.LotCatDef);
-
             int num = 0;
             string result = "Default";
             foreach (LotTagData data in townDef.getMapLotTagCategories)
@@ -368,7 +363,7 @@ namespace MapLotsFramework
             base.ExposeData();
             // Only the placed lots of the last town built are saved; town def, cell sets and path
             // cells start empty after loading.
-            Scribe_Collections.Look(ref this.PlacedMapLots, "PlacedMapLots", LookMode.Deep, Array.Empty<object>());
+            Scribe_Collections.Look(ref this.PlacedMapLots, "PlacedMapLots", LookMode.Deep);
         }
     }
 }
