@@ -128,7 +128,7 @@ namespace MapLotsFramework
 
                     // Each thing gets its own set under a random name, shifted so the offset cell
                     // lands at (-1,0,-1); rotation is passed on and the third flag is set.
-                    CellDatabase.AddSet(myBP.Name + "_" + Rand.Range(0, int.MaxValue).ToString(), DefName, new HashSet<IntVec3>() { new IntVec3(x.Position.x + ((-offset.x) - 1), 0, x.Position.z + -offset.z - 1) }, x.StuffDefName, new Tuple<int, bool, bool, bool>(x.Rotation.AsInt, false, true, false));
+                    CellDatabase.AddSet(myBP.Name + "_" + Rand.Range(0, int.MaxValue).ToString(), DefName, new HashSet<IntVec3>() { new IntVec3(x.Position.x - offset.x - 1, 0, x.Position.z - offset.z - 1) }, x.StuffDefName, new Tuple<int, bool, bool, bool>(x.Rotation.AsInt, false, true, false));
 
                 }
 
@@ -164,11 +164,11 @@ namespace MapLotsFramework
         }
         public void LapseThings(List<Thing> Targets, float RavagePercent = 0)
         {
-            foreach (Thing things in Targets.FindAll((Thing t) => t.def.useHitPoints))
+            foreach (Thing thing in Targets.FindAll((Thing t) => t.def.useHitPoints))
             {
                 // Factors above 1 raise hit points; a factor of 0 or below drops them to zero or
                 // under.
-                things.HitPoints = (int)(things.HitPoints * RavagePercent);
+                thing.HitPoints = (int)(thing.HitPoints * RavagePercent);
             }
         }
         public void AddWalledRoom(IntVec3 corner, IntVec3 size, string WallDefName, string FloorDefName, string StuffDefName)

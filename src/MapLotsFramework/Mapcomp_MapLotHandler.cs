@@ -259,7 +259,7 @@ namespace MapLotsFramework
         {
             // A corner is usable only when none of the rectangle's cells is already in pathCells,
             // which also holds all placed lot cells.
-            return (MapHandlerUtility.rectArea(corner, LotSize).ToList().FindAll(c => CellDatabase.getSetNamed("pathCells").Contains(c)).Any()) ? false : true;
+            return !MapHandlerUtility.rectArea(corner, LotSize).Any(c => CellDatabase.getSetNamed("pathCells").Contains(c));
         }
         public MapLot ChooseLot()
         {
@@ -314,16 +314,16 @@ namespace MapLotsFramework
         }
         public string getMostNeededCat()
         {
-            int num = 0;
+            int largestShortfall = 0;
             string result = "Default";
             foreach (LotTagData data in townDef.getMapLotTagCategories)
             {
-                int num2 = this.getPercentofCatTotal(data);
+                int shortfall = this.getPercentofCatTotal(data);
                 // Starting from 0 with >=, only a shortfall of zero or more can win, and on a tie
                 // the later category wins; if all are over quota the result stays "Default".
-                if (num2 >= num)
+                if (shortfall >= largestShortfall)
                 {
-                    num = num2;
+                    largestShortfall = shortfall;
                     result = data.LotCatDef;
                 }
             }
